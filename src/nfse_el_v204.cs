@@ -100,6 +100,8 @@ namespace nfse_el_v204
         public tcValoresDeclaracaoServico Valores;
         public sbyte IssRetido;
         public sbyte ResponsavelRetencao;
+        [XmlIgnore]
+        public bool ResponsavelRetencaoSpecified;
         public tsItemListaServico ItemListaServico;
         public int CodigoCnae;
         [XmlIgnore]
