@@ -675,9 +675,9 @@ namespace plugins
                 string sResposta = "";
                 if (lstNumero != null && lstNumero.Count > 0)
                 {
-                    // Numero index 0 is used both as the invoice number and as the RPS number.
+                    // Numero index 0 is the invoice number and index 2 the RPS number, as in the batch query.
                     // Serie is fixed as "X" and Tipo as 1.
-                    resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaNfse><CompNfse><Nfse><InfNfse><Numero>" + lstNumero[0].InnerText + "</Numero><CodigoVerificacao>" + ltrCodigoVer[0].InnerText + "</CodigoVerificacao><DataEmissao>" + sDatavalida + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + lstNumero[0].InnerText + "</Numero><Serie>X</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + sDatavalida +
+                    resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaNfse><CompNfse><Nfse><InfNfse><Numero>" + lstNumero[0].InnerText + "</Numero><CodigoVerificacao>" + ltrCodigoVer[0].InnerText + "</CodigoVerificacao><DataEmissao>" + sDatavalida + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + lstNumero[2].InnerText + "</Numero><Serie>X</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + sDatavalida +
                         "</DataEmissao><Status>" + tagstatus[0].InnerText + "</Status></Rps><Competencia>" + sDatavalida + "</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarNfseFaixaResposta>";
                 }
                 else

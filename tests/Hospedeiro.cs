@@ -63,6 +63,11 @@ namespace plugin_el_v204.Tests
             return new tcCpfCnpj { Item = cnpj, ItemElementName = ItemChoiceType.Cnpj };
         }
 
+        public static tcIdentificacaoPrestador Prestador(string cnpj)
+        {
+            return new tcIdentificacaoPrestador { CpfCnpj = Documento(cnpj), InscricaoMunicipal = "12345" };
+        }
+
         public static BeltaroEnviarLoteRpsEnvio Lote(string cnpj, params string[] rps)
         {
             var lote = new BeltaroEnviarLoteRpsEnvio
@@ -81,7 +86,7 @@ namespace plugin_el_v204.Tests
                         Valores = new tcValoresDeclaracaoServico { ValorServicos = 100.00m, ValorPis = 1.10m, ValorPisSpecified = true, Aliquota = 2m, AliquotaSpecified = true },
                         IssRetido = 2, ItemListaServico = "01.01", Discriminacao = "Consultoria", CodigoMunicipio = 3550308, ExigibilidadeISS = 1,
                     },
-                    Prestador = new tcIdentificacaoPrestador { CpfCnpj = Documento(cnpj), InscricaoMunicipal = "12345" },
+                    Prestador = Prestador(cnpj),
                     Tomador = new tcDadosTomador
                     {
                         IdentificacaoTomador = new tcIdentificacaoTomador { CpfCnpj = new tcCpfCnpj { Item = "12345678909", ItemElementName = ItemChoiceType.Cpf } },

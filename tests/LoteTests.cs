@@ -27,7 +27,7 @@ namespace plugin_el_v204.Tests
             string resposta = "";
             plugin.BeltaroConsultarLoteRps(new BeltaroConsultarLoteRpsEnvio
             {
-                ConsultarLoteRpsEnvio = new ConsultarLoteRpsEnvio { Prestador = new tcIdentificacaoPrestador { CpfCnpj = Documento(cnpj), InscricaoMunicipal = "12345" }, Protocolo = protocolo }
+                ConsultarLoteRpsEnvio = new ConsultarLoteRpsEnvio { Prestador = Prestador(cnpj), Protocolo = protocolo }
             }, Url, null, ref resposta);
             return resposta;
         }

@@ -25,6 +25,9 @@ namespace prefeitura
             { "RecepcionarLoteRps", "EnviarLoteRpsResposta" },
             { "RecepcionarLoteRpsSincrono", "EnviarLoteRpsResposta" },
             { "ConsultarLoteRps", "ConsultarLoteRpsResposta" },
+            { "ConsultarNfsePorRps", "ConsultarNfseRpsResposta" },
+            { "ConsultarNfsePorFaixa", "ConsultarNfseFaixaResposta" },
+            { "CancelarNfse", "CancelarNfseResposta" },
         };
 
         private readonly HttpListener ouvinte = new HttpListener();
@@ -117,10 +120,52 @@ namespace prefeitura
                 return Documento(raiz, w =>
                 {
                     w.WriteElementString("Situacao", NS, "4");
-                    w.WriteStartElement("ListaNfse", NS);
-                    foreach (Nfse nfse in lote)
-                        EscreveCompNfse(w, nfse);
+                    EscreveListaNfse(w, lote);
+                });
+            }
+            if (operacao == "ConsultarNfsePorRps")
+            {
+                XmlElement identificacao = (XmlElement)pedido.GetElementsByTagName("IdentificacaoRps", NS)[0];
+                Nfse nfse = Emitidas.LastOrDefault(n => n.Cnpj == cnpj && n.Rps == Texto(identificacao, "Numero") && n.Serie == Texto(identificacao, "Serie") && n.Tipo == Texto(identificacao, "Tipo"));
+                if (nfse == null)
+                    return Mensagem(raiz, "E92", "RPS não encontrado na base de dados do município.", "Confira o número, a série e o tipo do RPS.");
+                return Documento(raiz, w => EscreveCompNfse(w, nfse));
+            }
+            if (operacao == "ConsultarNfsePorFaixa")
+            {
+                long inicial = long.Parse(Texto(pedido, "NumeroNfseInicial")), final = long.Parse(Texto(pedido, "NumeroNfseFinal"));
+                List<Nfse> faixa = Emitidas.Where(n => n.Cnpj == cnpj && long.Parse(n.Numero) >= inicial && long.Parse(n.Numero) <= final).ToList();
+                if (faixa.Count == 0)
+                    return Mensagem(raiz, "E180", "Não existe NFS-e emitida na faixa informada.", "Confira os números inicial e final da faixa.");
+                return Documento(raiz, w => EscreveListaNfse(w, faixa));
+            }
+            if (operacao == "CancelarNfse")
+            {
+                string numero = Texto(pedido, "Numero");
+                Nfse nfse = Emitidas.FirstOrDefault(n => n.Cnpj == cnpj && n.Numero == numero);
+                if (nfse == null)
+                    return Mensagem(raiz, "E78", "Número da NFS-e inexistente na base de dados do município.", "Confira o número da NFS-e.");
+                if (nfse.Status == 2)
+                    return Mensagem(raiz, "E79", "Essa NFS-e já está cancelada.", "Confira o número da NFS-e.");
+                nfse.Status = 2;
+                string[] prestador = prestadores[cnpj];
+                return Documento(raiz, w =>
+                {
+                    foreach (string elemento in new[] { "RetCancelamento", "NfseCancelamento", "Confirmacao", "Pedido", "InfPedidoCancelamento", "IdentificacaoNfse" })
+                        w.WriteStartElement(elemento, NS);
+                    w.WriteElementString("Numero", NS, numero);
+                    w.WriteStartElement("CpfCnpj", NS);
+                    w.WriteElementString("Cnpj", NS, cnpj);
                     w.WriteEndElement();
+                    w.WriteElementString("InscricaoMunicipal", NS, prestador[1]);
+                    w.WriteElementString("CodigoMunicipio", NS, prestador[6]);
+                    w.WriteEndElement();
+                    w.WriteElementString("CodigoCancelamento", NS, Texto(pedido, "CodigoCancelamento"));
+                    w.WriteEndElement();
+                    w.WriteEndElement();
+                    w.WriteElementString("DataHora", NS, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+                    for (int i = 0; i < 3; i++)
+                        w.WriteEndElement();
                 });
             }
 
@@ -139,6 +184,14 @@ namespace prefeitura
                 w.WriteElementString("DataRecebimento", NS, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
                 w.WriteElementString("Protocolo", NS, protocolo);
             });
+        }
+
+        private void EscreveListaNfse(XmlWriter w, List<Nfse> notas)
+        {
+            w.WriteStartElement("ListaNfse", NS);
+            foreach (Nfse nfse in notas)
+                EscreveCompNfse(w, nfse);
+            w.WriteEndElement();
         }
 
         /// <summary>
