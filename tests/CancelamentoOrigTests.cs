@@ -1,5 +1,5 @@
-using nfsetipos;
 using Xunit;
+using static plugin_el_v204.Tests.Hospedeiro;
 
 namespace plugin_el_v204.Tests
 {
@@ -10,27 +10,10 @@ namespace plugin_el_v204.Tests
 
         private plugins.plugin_el_v204 Plugin => (plugins.plugin_el_v204)plugin;
 
-        private static BeltaroCancelarNfseEnvio Envio()
-        {
-            return new BeltaroCancelarNfseEnvio
-            {
-                CancelarNfseEnvio = new CancelarNfseEnvio
-                {
-                    Pedido = new tcPedidoCancelamento
-                    {
-                        InfPedidoCancelamento = new tcInfPedidoCancelamento
-                        {
-                            IdentificacaoNfse = new tcIdentificacaoNfse { Numero = "15", CpfCnpj = new tcCpfCnpj { Item = "11222333000181", ItemElementName = ItemChoiceType.Cnpj } }
-                        }
-                    }
-                }
-            };
-        }
-
         [Fact]
         public void ServicoIndisponivel_DaE97()
         {
-            string resposta = Plugin.ConverteCancelarNfseRespostaOrig("Serviço indisponível no momento.", Envio());
+            string resposta = Plugin.ConverteCancelarNfseRespostaOrig("Serviço indisponível no momento.", Pedido(Cnpj, "15"));
             Assert.Contains("<Codigo>E97</Codigo><Mensagem>Serviço indisponível no momento.</Mensagem>", resposta);
         }
 
@@ -39,7 +22,7 @@ namespace plugin_el_v204.Tests
         {
             string resposta = Plugin.ConverteCancelarNfseRespostaOrig("<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>"
                 + "<MensagemRetorno><Codigo>E79</Codigo><Mensagem>NFS-e já cancelada.</Mensagem><Correcao>Nada.</Correcao></MensagemRetorno>"
-                + "<MensagemRetorno><Codigo>E80</Codigo><Mensagem>Outra.</Mensagem><Correcao>Outra.</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>", Envio());
+                + "<MensagemRetorno><Codigo>E80</Codigo><Mensagem>Outra.</Mensagem><Correcao>Outra.</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>", Pedido(Cnpj, "15"));
             Assert.Contains("<MensagemRetorno><Codigo>E79</Codigo><Mensagem>NFS-e já cancelada.</Mensagem><Correcao>Nada.</Correcao></MensagemRetorno></ListaMensagemRetorno>", resposta);
             Assert.DoesNotContain("E80", resposta);
         }
@@ -49,7 +32,7 @@ namespace plugin_el_v204.Tests
         {
             string resposta = Plugin.ConverteCancelarNfseRespostaOrig("<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><RetCancelamento><NfseCancelamento><Confirmacao><Pedido><InfPedidoCancelamento>"
                 + "<IdentificacaoNfse><Numero>15</Numero><CpfCnpj><Cnpj>99888777000166</Cnpj></CpfCnpj><InscricaoMunicipal>12345</InscricaoMunicipal><CodigoMunicipio>3550308</CodigoMunicipio></IdentificacaoNfse>"
-                + "<CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>2026-12-13T10:00:00</DataHora></Confirmacao></NfseCancelamento></RetCancelamento></CancelarNfseResposta>", Envio());
+                + "<CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>2026-12-13T10:00:00</DataHora></Confirmacao></NfseCancelamento></RetCancelamento></CancelarNfseResposta>", Pedido(Cnpj, "15"));
             Assert.Contains("<Numero>15</Numero><CpfCnpj><Cnpj>11222333000181</Cnpj></CpfCnpj><InscricaoMunicipal>12345</InscricaoMunicipal><CodigoMunicipio>3550308</CodigoMunicipio>", resposta);
             Assert.Contains("<DataHora>2026-12-13T10:00:00</DataHora></Confirmacao>", resposta);
         }
@@ -57,7 +40,7 @@ namespace plugin_el_v204.Tests
         [Fact]
         public void TextoQueNaoEXml_DaCodigoE()
         {
-            string resposta = Plugin.ConverteCancelarNfseRespostaOrig("Erro 500 no servidor", Envio());
+            string resposta = Plugin.ConverteCancelarNfseRespostaOrig("Erro 500 no servidor", Pedido(Cnpj, "15"));
             Assert.Contains("<Codigo>E</Codigo><Mensagem>Verficiar Log do integrador para identificar erro</Mensagem>", resposta);
         }
     }

@@ -1,6 +1,5 @@
-using System.IO;
-using System.Xml.Serialization;
 using Xunit;
+using static plugin_el_v204.Tests.Hospedeiro;
 
 namespace plugin_el_v204.Tests
 {
@@ -24,11 +23,6 @@ namespace plugin_el_v204.Tests
         private readonly nfsecomum.IPluginSolucao plugin = new plugins.plugin_el_v204();
 
         private plugins.plugin_el_v204 Plugin => (plugins.plugin_el_v204)plugin;
-
-        private static T Le<T>(string xml)
-        {
-            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
-        }
 
         [Fact]
         public void ConsultarLoteRps_ListaNfse_TrazTodosOsValores()

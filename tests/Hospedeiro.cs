@@ -100,12 +100,37 @@ namespace plugin_el_v204.Tests
             return lote;
         }
 
+        public static BeltaroCancelarNfseEnvio Pedido(string cnpj, string numero)
+        {
+            return new BeltaroCancelarNfseEnvio
+            {
+                CancelarNfseEnvio = new CancelarNfseEnvio
+                {
+                    Pedido = new tcPedidoCancelamento
+                    {
+                        InfPedidoCancelamento = new tcInfPedidoCancelamento
+                        {
+                            Id = "cancela" + numero,
+                            IdentificacaoNfse = new tcIdentificacaoNfse { Numero = numero, CpfCnpj = Documento(cnpj), InscricaoMunicipal = "12345", CodigoMunicipio = 3550308 },
+                            CodigoCancelamento = 2,
+                            CodigoCancelamentoSpecified = true,
+                        }
+                    }
+                }
+            };
+        }
+
+        public static T Le<T>(string xml)
+        {
+            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
+        }
+
         /// <summary>
         /// The Protocolo of an EnviarLoteRpsResposta, read as the host reads it; null when it has none.
         /// </summary>
         public static string Protocolo(string resposta)
         {
-            var envio = (EnviarLoteRpsResposta)new XmlSerializer(typeof(EnviarLoteRpsResposta)).Deserialize(new StringReader(resposta));
+            var envio = Le<EnviarLoteRpsResposta>(resposta);
             int i = Array.IndexOf(envio.ItemsElementName, ItemsChoiceType3.Protocolo);
             return i < 0 ? null : (string)envio.Items[i];
         }

@@ -46,26 +46,6 @@ namespace plugin_el_v204.Tests
             return resposta;
         }
 
-        private static BeltaroCancelarNfseEnvio Pedido(string cnpj, string numero)
-        {
-            return new BeltaroCancelarNfseEnvio
-            {
-                CancelarNfseEnvio = new CancelarNfseEnvio
-                {
-                    Pedido = new tcPedidoCancelamento
-                    {
-                        InfPedidoCancelamento = new tcInfPedidoCancelamento
-                        {
-                            Id = "cancela" + numero,
-                            IdentificacaoNfse = new tcIdentificacaoNfse { Numero = numero, CpfCnpj = Documento(cnpj), InscricaoMunicipal = "12345", CodigoMunicipio = 3550308 },
-                            CodigoCancelamento = 2,
-                            CodigoCancelamentoSpecified = true,
-                        }
-                    }
-                }
-            };
-        }
-
         private string Cancela(string numero)
         {
             string resposta = "";
