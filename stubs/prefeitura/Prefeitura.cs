@@ -15,7 +15,7 @@ namespace prefeitura
 {
     public class Prefeitura
     {
-        private const string NS = "http://www.abrasf.org.br/nfse.xsd";
+        internal const string NS = "http://www.abrasf.org.br/nfse.xsd";
 
         /// <summary>
         /// The root element of the answer to each operation.
@@ -320,7 +320,7 @@ namespace prefeitura
             CodigoVerificacao = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
             DataEmissao = DateTime.Today.ToString("yyyy-MM-dd");
             Declaracao = declaracao;
-            XmlElement identificacao = (XmlElement)declaracao.GetElementsByTagName("IdentificacaoRps", "http://www.abrasf.org.br/nfse.xsd")[0];
+            XmlElement identificacao = (XmlElement)declaracao.GetElementsByTagName("IdentificacaoRps", Prefeitura.NS)[0];
             Rps = Prefeitura.Texto(identificacao, "Numero");
             Serie = Prefeitura.Texto(identificacao, "Serie");
             Tipo = Prefeitura.Texto(identificacao, "Tipo");
