@@ -384,7 +384,7 @@ namespace plugins
                     // Serie and Tipo are fixed at 1 and the list always carries a single CompNfse,
                     // whatever the response held.
                     resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"nfse.xsd\"><Situacao>4</Situacao><ListaNfse>\n" +
-                        "<CompNfse><Nfse><InfNfse><Numero>" + lstNumero[0].InnerText + "</Numero><CodigoVerificacao>" + lstCodigoVerificacao[0].InnerText + "</CodigoVerificacao><DataEmissao>" + DataEmissaoNormaliza + "</DataEmissao>" +
+                        "<CompNfse><Nfse><InfNfse><Numero>" + sNumeroNota + "</Numero><CodigoVerificacao>" + lstCodigoVerificacao[0].InnerText + "</CodigoVerificacao><DataEmissao>" + DataEmissaoNormaliza + "</DataEmissao>" +
                         "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + lstNumero[2].InnerText + "</Numero><Serie>1</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + DataEmissaoNormaliza + "</DataEmissao> <Status>" + tagstatus[0].InnerText + "</Status></Rps>" +
                         "<Competencia>" + DataEmissaoNormaliza + "</Competencia><OptanteSimplesNacional>" + lstSimplesNacional[0].InnerText + "</OptanteSimplesNacional></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
                 }

@@ -8,7 +8,7 @@ namespace plugin_el_v204.Tests
     {
         private const string Ns = "xmlns=\"http://www.abrasf.org.br/nfse.xsd\"";
 
-        private const string CompNfse = "<CompNfse><Nfse><InfNfse><Numero>15</Numero><CodigoVerificacao>AB12CD34</CodigoVerificacao><DataEmissao>2026-12-13</DataEmissao>"
+        internal const string CompNfse = "<CompNfse><Nfse><InfNfse><Numero>15</Numero><CodigoVerificacao>AB12CD34</CodigoVerificacao><DataEmissao>2026-12-13</DataEmissao>"
             + "<ValoresNfse><BaseCalculo>92.00</BaseCalculo><Aliquota>2</Aliquota><ValorIss>1.84</ValorIss><ValorLiquidoNfse>80.90</ValorLiquidoNfse></ValoresNfse>"
             + "<PrestadorServico><Endereco><Endereco>Rua A</Endereco><Numero>100</Numero><Bairro>Centro</Bairro><CodigoMunicipio>3550308</CodigoMunicipio><Uf>SP</Uf><Cep>01001000</Cep></Endereco></PrestadorServico>"
             + "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>7</Numero><Serie>A</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>2026-12-13</DataEmissao><Status>1</Status></Rps>"

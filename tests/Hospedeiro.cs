@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using nfsetipos;
@@ -51,6 +52,26 @@ namespace plugin_el_v204.Tests
             var cidade = new prefeitura.Prefeitura(Url);
             cidade.Inicia();
             return cidade;
+        }
+
+        /// <summary>
+        /// The URL of a city that answers its one request with that document, for answers the stand-in never gives.
+        /// </summary>
+        public static string CidadeQueResponde(string documento)
+        {
+            string url = "http://localhost:" + PortaLivre() + "/";
+            HttpListener ouvinte = new HttpListener();
+            ouvinte.Prefixes.Add(url);
+            ouvinte.Start();
+            ouvinte.BeginGetContext(pedido =>
+            {
+                HttpListenerContext contexto = ouvinte.EndGetContext(pedido);
+                byte[] corpo = Encoding.UTF8.GetBytes(documento);
+                contexto.Response.OutputStream.Write(corpo, 0, corpo.Length);
+                contexto.Response.Close();
+                ouvinte.Close();
+            }, null);
+            return url;
         }
 
         public static string NovoRps()

@@ -22,13 +22,13 @@ namespace plugin_el_v204.Tests
             return resposta;
         }
 
-        private string ConsultaLote(string cnpj, string protocolo)
+        private string ConsultaLote(string cnpj, string protocolo, string url = null)
         {
             string resposta = "";
             plugin.BeltaroConsultarLoteRps(new BeltaroConsultarLoteRpsEnvio
             {
                 ConsultarLoteRpsEnvio = new ConsultarLoteRpsEnvio { Prestador = Prestador(cnpj), Protocolo = protocolo }
-            }, Url, null, ref resposta);
+            }, url ?? Url, null, ref resposta);
             return resposta;
         }
 
@@ -62,6 +62,15 @@ namespace plugin_el_v204.Tests
             Assert.Contains("<Situacao>4</Situacao>", resposta);
             Assert.Contains("<InfNfse><Numero>" + nfse.Numero + "</Numero><CodigoVerificacao>" + nfse.CodigoVerificacao + "</CodigoVerificacao>", resposta);
             Assert.Contains("<IdentificacaoRps><Numero>" + rps1 + "</Numero>", resposta);
+        }
+
+        [Fact]
+        public void ConsultarLoteRps_NumeroDaNfseVaiNormalizado()
+        {
+            string url = CidadeQueResponde("<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao><ListaNfse>"
+                + ConversaoTests.CompNfse.Replace("<Numero>15</Numero>", "<Numero>000000000000015</Numero>") + "</ListaNfse></ConsultarLoteRpsResposta>");
+
+            Assert.Contains("<InfNfse><Numero>15</Numero><CodigoVerificacao>AB12CD34</CodigoVerificacao>", ConsultaLote(Cnpj, "00000001", url));
         }
 
         [Fact]
