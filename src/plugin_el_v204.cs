@@ -494,8 +494,8 @@ namespace plugins
         /// </summary>
         public void BeltaroConsultarNfseRps(nfsetipos.BeltaroConsultarNfseRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            // Any non-empty value of this setting makes MontaCompNfse append the time to the date.
-            // The value is not compared with "sim" here.
+            // MontaCompNfse appends the time to the date only when this setting is "sim", as in the
+            // other queries.
             string tagDataEmiReposta = Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, "formataDataEmissaoReposta");
 
             Log.WriteLine("plugin_el_v204 " + "BeltaroConsultarNfseRps " + VERSAO);
@@ -2113,7 +2113,7 @@ namespace plugins
             XmlNodeList tagstatus = xmlResp.GetElementsByTagName("Status", "*");
 
             //если формат там дата и время        
-            if ((!String.IsNullOrEmpty(formataDataEmissaoReposta)) && (ltrDataHora.Count > 0))
+            if (("sim".Equals(formataDataEmissaoReposta, StringComparison.OrdinalIgnoreCase)) && (ltrDataHora.Count > 0))
                 ltrDataHora[0].InnerText = ltrDataHora[0].InnerText + "T00:00:00";
 
             return "<CompNfse><Nfse><InfNfse><Numero>" + numNfse + "</Numero>" +
