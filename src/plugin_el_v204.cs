@@ -1078,6 +1078,7 @@ namespace plugins
 
                 servicoOut.IssRetido = servicoOrig.IssRetido;
                 servicoOut.ResponsavelRetencao = servicoOrig.ResponsavelRetencao;
+                servicoOut.ResponsavelRetencaoSpecified = servicoOrig.ResponsavelRetencaoSpecified;
                 // Codes not in the lookup table are sent as item 01.01.
                 servicoOut.ItemListaServico = RetornItemLista(servicoOrig.ItemListaServico);
                 servicoOut.CodigoCnaeSpecified = servicoOrig.CodigoCnaeSpecified;
